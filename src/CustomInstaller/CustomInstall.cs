@@ -45,16 +45,18 @@ namespace Dalnelio.WebFillerLite.CustomInstaller
                 dirSec.AddAccessRule(fsar);
                 Directory.SetAccessControl(directory, dirSec);
 
-                // add Users group full control access
+                // add Users group full control access to the settings file only
+                string settingsFile = Path.Combine(directory, "Settings.config");
+                FileSecurity fileSec = File.GetAccessControl(settingsFile);
                 fsar = new FileSystemAccessRule(
                     usersGroupSid,
                     FileSystemRights.FullControl,
-                    InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
+                    InheritanceFlags.None,
                     PropagationFlags.None,
                     AccessControlType.Allow);
 
-                dirSec.AddAccessRule(fsar);
-                Directory.SetAccessControl(directory, dirSec);
+                fileSec.AddAccessRule(fsar);
+                File.SetAccessControl(settingsFile, fileSec);
             }
             catch (Exception ex)
             {

@@ -31,8 +31,8 @@ namespace Dalnelio.WebFillerLite.CustomInstaller
             {
                 DirectorySecurity dirSec = Directory.GetAccessControl(directory);
 
-                SecurityIdentifier everyoneSid = new SecurityIdentifier("S-1-0-0");
-                SecurityIdentifier usersGroupSid = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, everyoneSid);
+                SecurityIdentifier nullSid = new SecurityIdentifier("S-1-0-0");
+                SecurityIdentifier usersGroupSid = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, nullSid);
 
                 // add SYSTEM fullcontrol access
                 FileSystemAccessRule fsar = new FileSystemAccessRule(
